@@ -31,3 +31,7 @@ public sealed record EntitlementDto(
 /// Carries only the refresh token, no credentials.
 /// </summary>
 public sealed record RefreshRequest(string RefreshToken);
+
+public sealed record UserSummary(Guid Id, string Email, string DisplayName);
+
+public sealed record TenantSummary(Guid Id, string Name);

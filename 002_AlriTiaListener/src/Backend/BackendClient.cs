@@ -5,6 +5,8 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using AlriTia.Contracts.Auth;
+using AlriTia.Contracts.Reports;
 using AlriTia.Listener.Auth;
 using AlriTia.Listener.Sources;
 
@@ -95,21 +97,21 @@ public sealed class BackendClient
         }
     }
 
-    public async Task<LoginResponseDto?> LoginAsync(string email, string password, CancellationToken ct)
+    public async Task<LoginResponse?> LoginAsync(string email, string password, CancellationToken ct)
     {
         _logger.LogInformation("로그인 시도: {Email} → {BackendUrl}", email, _settings.BackendUrl);
-        var resp = await _http.PostAsJsonAsync("auth/login", new LoginRequestDto(email, password), ct);
+        var resp = await _http.PostAsJsonAsync("auth/login", new LoginRequest(email, password), ct);
         if (!resp.IsSuccessStatusCode)
         {
             _logger.LogWarning("로그인 실패 {Status} ({Email})", (int)resp.StatusCode, email);
             return null;
         }
-        var dto = await resp.Content.ReadFromJsonAsync<LoginResponseDto>(ct);
+        var dto = await resp.Content.ReadFromJsonAsync<LoginResponse>(ct);
         _logger.LogInformation("로그인 성공: {Email} / tenant={Tenant}", email, dto?.Tenant.Name);
         return dto;
     }
 
-    public async Task<LoginResponseDto?> RefreshAsync(string refreshToken, CancellationToken ct)
+    public async Task<LoginResponse?> RefreshAsync(string refreshToken, CancellationToken ct)
     {
         _logger.LogInformation("토큰 refresh 시도");
         var resp = await _http.PostAsJsonAsync("auth/refresh", new { refreshToken }, ct);
@@ -118,26 +120,26 @@ public sealed class BackendClient
             _logger.LogWarning("토큰 refresh 실패 {Status}", (int)resp.StatusCode);
             return null;
         }
-        var dto = await resp.Content.ReadFromJsonAsync<LoginResponseDto>(ct);
+        var dto = await resp.Content.ReadFromJsonAsync<LoginResponse>(ct);
         _logger.LogInformation("토큰 refresh 성공 / tenant={Tenant}", dto?.Tenant.Name);
         return dto;
     }
 
-    public async Task<IReadOnlyList<PartListItemDto>> ListPartsAsync(CancellationToken ct)
+    public async Task<IReadOnlyList<PartSummary>> ListPartsAsync(CancellationToken ct)
     {
         // Failure to authenticate or a non-success status both yield an empty list, so callers
         // cannot tell "no parts" from "not signed in".
-        if (!await EnsureAuthAsync(ct)) return Array.Empty<PartListItemDto>();
+        if (!await EnsureAuthAsync(ct)) return Array.Empty<PartSummary>();
 
         using var request = NewAuthorized(HttpMethod.Get, "parts");
         using var resp = await _http.SendAsync(request, ct);
         if (!resp.IsSuccessStatusCode)
         {
             _logger.LogWarning("부품 목록 조회 실패 {Status}", (int)resp.StatusCode);
-            return Array.Empty<PartListItemDto>();
+            return Array.Empty<PartSummary>();
         }
-        var list = await resp.Content.ReadFromJsonAsync<List<PartListItemDto>>(ct);
-        return list ?? new List<PartListItemDto>();
+        var list = await resp.Content.ReadFromJsonAsync<List<PartSummary>>(ct);
+        return list ?? new List<PartSummary>();
     }
 
     public async Task<UploadResult> UploadDumpAsync(

@@ -1,4 +1,4 @@
-using AlriTia.Listener.Backend;
+using AlriTia.Contracts.Reports;
 
 namespace AlriTia.Listener.OperatorState;
 
@@ -12,11 +12,11 @@ namespace AlriTia.Listener.OperatorState;
 public sealed class OperatorContext : IOperatorContext
 {
     private readonly object _gate = new();
-    private PartListItemDto? _part;
+    private PartSummary? _part;
     private string? _lot;
     private bool _startNewSession;
 
-    public PartListItemDto? SelectedPart
+    public PartSummary? SelectedPart
     {
         get { lock (_gate) return _part; }
     }
@@ -32,7 +32,7 @@ public sealed class OperatorContext : IOperatorContext
     /// <paramref name="lotNo"/>이 null/공백이면 LOT를 지우고, 값이 있으면 설정한다.
     /// 파트가 바뀌면 다음 업로드가 새 세션을 시작하도록 신호한다.
     /// </summary>
-    public void Set(PartListItemDto? part, string? lotNo)
+    public void Set(PartSummary? part, string? lotNo)
     {
         lock (_gate)
         {

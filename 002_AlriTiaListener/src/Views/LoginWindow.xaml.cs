@@ -38,7 +38,7 @@ public partial class LoginWindow : Window
 
         try
         {
-            var response = await _client.LoginAsync(email, password);
+            var response = await _client.LoginAsync(email, password, CancellationToken.None);
             // A null response means the credentials were rejected; exceptions are reserved for
             // transport or server errors.
             if (response is null)

@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Linq;
 using AlriTia.Listener.Autostart;
 using AlriTia.Listener.Auth;
+using AlriTia.Contracts.Reports;
 using AlriTia.Listener.Backend;
 using AlriTia.Listener.OperatorState;
 using AlriTia.Listener.Watching;
@@ -65,7 +66,7 @@ public partial class MainWindow : Window
         try
         {
             // 콤보 맨 위에는 미배정(null) 항목을 둔다.
-            var serverParts = await _client.ListPartsAsync();
+            var serverParts = await _client.ListPartsAsync(CancellationToken.None);
             // The list is cleared only after the fetch succeeds, so a failed refresh keeps the
             // previous parts.
             _parts.Clear();
@@ -144,6 +145,18 @@ public partial class MainWindow : Window
         }
     }
 
+    // 클릭 지점에서 시각 트리를 거슬러 올라가 T 를 찾는다(Run 같은 ContentElement 는 논리 트리로).
+    private static T? FindAncestor<T>(DependencyObject? current) where T : DependencyObject
+    {
+        while (current is not null and not T)
+        {
+            current = current is System.Windows.Media.Visual
+                ? System.Windows.Media.VisualTreeHelper.GetParent(current)
+                : LogicalTreeHelper.GetParent(current);
+        }
+        return current as T;
+    }
+
     private async void OnRefreshPartsClick(object sender, RoutedEventArgs e)
     {
         await ReloadPartsAsync();
@@ -206,7 +219,7 @@ public partial class MainWindow : Window
         StatusBar.Text = "세션을 끊었습니다. 다음 측정 파일부터 새 시험성적서로 자동 생성됩니다. (성적서는 측정 업로드 시 부품 기본 양식으로 생성 — 기본 양식이 없으면 웹에서 지정하세요.)";
     }
 
-    private static string FormatPartDisplay(PartListItemDto p) =>
+    private static string FormatPartDisplay(PartSummary p) =>
         string.IsNullOrWhiteSpace(p.Customer) ? $"{p.PartNo} · {p.PartName}" : $"[{p.Customer}] {p.PartNo} · {p.PartName}";
 
     private void OnAutostartToggle(object sender, RoutedEventArgs e)
@@ -318,7 +331,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private sealed record PartChoice(PartListItemDto? Part, string Display)
+    private sealed record PartChoice(PartSummary? Part, string Display)
     {
         public Guid? Id => Part?.Id;
     }

@@ -58,9 +58,9 @@ public sealed class WinftmTextSource : IMeasurementSource
 
         return new MeasurementDumpPayload(
             SourceKey: Key,
-            FileName: Path.GetFileName(absoluteFilePath),
-            Lot: readings.Count > 0 ? readings[0].LotNo : null,
-            Product: readings.Count > 0 ? (readings[0].ProductName ?? readings[0].ProductNo?.ToString()) : null,
-            ContentJson: contentJson);
+            SourceFileName: Path.GetFileName(absoluteFilePath),
+            LotHint: readings.Count > 0 ? readings[0].LotNo : null,
+            PartHint: readings.Count > 0 ? (readings[0].ProductName ?? readings[0].ProductNo?.ToString()) : null,
+            ParsedJson: contentJson);
     }
 }
