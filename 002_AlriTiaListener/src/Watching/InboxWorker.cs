@@ -313,19 +313,19 @@ public sealed class InboxWorker : BackgroundService
             using var doc = JsonDocument.Parse(payload.ParsedJson);
             var root = doc.RootElement;
 
-            // Priority for the product label: operator part number, then JSON ProductName, then
+            // Priority for the product label: operator part number, then JSON productName, then
             // PartHint, then the "미배정" literal.
-            var product = operatorPartNo ?? (root.TryGetProperty("ProductName", out var p) && p.ValueKind == JsonValueKind.String
+            var product = operatorPartNo ?? (root.TryGetProperty("productName", out var p) && p.ValueKind == JsonValueKind.String
                 ? p.GetString()
                 : null) ?? payload.PartHint ?? "미배정"!;
-            var lot = operatorLot ?? (root.TryGetProperty("LotNo", out var l) && l.ValueKind == JsonValueKind.String
+            var lot = operatorLot ?? (root.TryGetProperty("lotNo", out var l) && l.ValueKind == JsonValueKind.String
                 ? l.GetString()
                 : null) ?? payload.LotHint;
-            int? block = root.TryGetProperty("FirstBlockNo", out var b) && b.ValueKind == JsonValueKind.Number
+            int? block = root.TryGetProperty("blockNo", out var b) && b.ValueKind == JsonValueKind.Number
                 ? b.GetInt32()
                 : null;
             string? time = null;
-            if (root.TryGetProperty("FirstMeasuredAt", out var t)
+            if (root.TryGetProperty("measuredAt", out var t)
                 && t.ValueKind == JsonValueKind.String
                 && DateTimeOffset.TryParse(t.GetString(), out var measuredAt))
             {
@@ -336,7 +336,7 @@ public sealed class InboxWorker : BackgroundService
             // - 측정치 5개 이하: 원소 순서대로 "/" 구분해 나열("L1(3): 20.56/25.07/33.33")
             // - 측정치 6개 이상: 평균·범위만 표시("L6(12): 평균 18.42 (범위 14.02~21.55)")
             var groups = new SortedDictionary<int, List<double>>();
-            if (root.TryGetProperty("Readings", out var readings) && readings.ValueKind == JsonValueKind.Array)
+            if (root.TryGetProperty("readings", out var readings) && readings.ValueKind == JsonValueKind.Array)
             {
                 foreach (var reading in readings.EnumerateArray())
                 {
@@ -375,10 +375,10 @@ public sealed class InboxWorker : BackgroundService
             {
                 parts.Add($"블록 {block}");
             }
-            // ReadingCount is shown only when no numeric values could be grouped.
+            // readingCount is shown only when no numeric values could be grouped.
             if (groups.Count == 0)
             {
-                if (root.TryGetProperty("ReadingCount", out var rc) && rc.ValueKind == JsonValueKind.Number)
+                if (root.TryGetProperty("readingCount", out var rc) && rc.ValueKind == JsonValueKind.Number)
                 {
                     parts.Add($"측정 {rc.GetInt32()}건");
                 }
