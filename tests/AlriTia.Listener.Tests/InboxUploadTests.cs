@@ -17,6 +17,7 @@ public sealed class InboxUploadTests : IDisposable
 
     private readonly string _root = Directory.CreateTempSubdirectory("alritia-inbox-").FullName;
     private readonly RecordingHandler _handler = new();
+    private IOperatorContext? _context;
 
     public void Dispose() => Directory.Delete(_root, recursive: true);
 
@@ -35,7 +36,8 @@ public sealed class InboxUploadTests : IDisposable
             host.Services.GetRequiredService<IAuthSession>().Apply(new AuthSessionState(
                 "access-1", "refresh-1", DateTimeOffset.UtcNow.AddHours(1), Guid.NewGuid(), "kim@example.com", "김측정", Guid.NewGuid(), "알리티아"));
         }
-        host.Services.GetRequiredService<IOperatorContext>().Set(Part, "L9");
+        _context = host.Services.GetRequiredService<IOperatorContext>();
+        _context.Set(Part, "L9");
         var done = new TaskCompletionSource<UploadActivity>(TaskCreationOptions.RunContinuationsAsynchronously);
         host.Services.GetRequiredService<IUploadActivityFeed>().Activity += (_, a) => done.TrySetResult(a);
 
@@ -95,6 +97,8 @@ public sealed class InboxUploadTests : IDisposable
         Assert.Equal(messageHead + Summary, activity.Message);
         Assert.Equal(signedIn ? 1 : 0, _handler.Requests.Count);
         Assert.Matches(@"^block3_\d{14}\.txt$", SingleMoved("failed"));
+        // The part change's new-session request is kept for the next upload.
+        Assert.True(_context!.ConsumeStartNewSession());
     }
 
     [Fact]

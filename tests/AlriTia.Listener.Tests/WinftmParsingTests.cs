@@ -43,8 +43,8 @@ public sealed class WinftmParsingTests : IDisposable
         [
             new WinftmToken(WinftmTokenKind.BlockNo, 0),
             new WinftmToken(WinftmTokenKind.Unknown, 7),
-            new WinftmToken(WinftmTokenKind.ModeStart, 1),
-            new WinftmToken(WinftmTokenKind.ModeEnd, 2),
+            new WinftmToken(WinftmTokenKind.Label1, 1),
+            new WinftmToken(WinftmTokenKind.Label2, 2),
             new WinftmToken(WinftmTokenKind.Reading, 1),
             new WinftmToken(WinftmTokenKind.Reading, 3),
         ], template.Columns);

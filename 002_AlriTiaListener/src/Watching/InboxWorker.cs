@@ -209,6 +209,7 @@ public sealed class InboxWorker : BackgroundService
     {
         var fileName = Path.GetFileName(pending.DataPath);
         string? summary = null;
+        var startNewSession = false;
         try
         {
             // The debounce delay runs before every file, so a burst of N files costs at least N
@@ -223,11 +224,12 @@ public sealed class InboxWorker : BackgroundService
             var partId = _operatorContext.SelectedPart?.Id;
             // 조작자 확인(LOT)이 비어 있으면 파일에 기입된 참고값(LotHint)으로 대체한다.
             var lotNo = _operatorContext.CurrentLotNo ?? payload.LotHint;
-            // Consumed before the upload; if the upload then throws, the new-session request is
-            // already used up.
-            var startNewSession = _operatorContext.ConsumeStartNewSession();
+            // Consumed before the upload; if the upload fails or throws, the finally below hands the
+            // new-session request back, so the next measurement still starts the new session.
+            startNewSession = _operatorContext.ConsumeStartNewSession();
             summary = BuildMeasurementSummary(payload, _operatorContext.SelectedPart?.PartNo, lotNo);
             var result = await _client.UploadDumpAsync(payload, fs, partId, lotNo, startNewSession, ct);
+            if (result.Success) startNewSession = false;
             var targetDir = result.Success ? pending.Settings.ResolvedProcessedPath : pending.Settings.ResolvedFailedPath;
 
             // 스트림을 먼저 명시적으로 닫고 이동한다.
@@ -297,6 +299,11 @@ public sealed class InboxWorker : BackgroundService
                 fileName,
                 UploadActivityStatus.Failed,
                 message));
+        }
+        finally
+        {
+            // 업로드가 성공하지 못했으면 새 세션 요청을 되돌린다.
+            if (startNewSession) _operatorContext.ForceNewSession();
         }
     }
 

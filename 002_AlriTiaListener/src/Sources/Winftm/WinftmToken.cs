@@ -23,6 +23,4 @@ public enum WinftmTokenKind
     Operator,
     Label1,
     Label2,
-    ModeStart,
-    ModeEnd,
 }

@@ -86,10 +86,10 @@ public sealed class WinftmTokenTemplate
                 case "LOT":     columns.Add(new WinftmToken(WinftmTokenKind.LotNo, index)); break;
                 case "ANB":     columns.Add(new WinftmToken(WinftmTokenKind.OrderNo, index)); break;
                 case "PRF":     columns.Add(new WinftmToken(WinftmTokenKind.Operator, index)); break;
-                // BM marks a mode boundary: index 2 becomes ModeEnd; any other index, including
-                // none, becomes ModeStart.
+                // BM is a remark (label) column: index 2 becomes Label2; any other index, including
+                // none, becomes Label1.
                 case "BM":      columns.Add(new WinftmToken(
-                                    index == 2 ? WinftmTokenKind.ModeEnd : WinftmTokenKind.ModeStart,
+                                    index == 2 ? WinftmTokenKind.Label2 : WinftmTokenKind.Label1,
                                     index)); break;
                 default:
                     // Unrecognised tokens are kept as Unknown columns instead of being dropped, so
