@@ -164,7 +164,7 @@ public sealed class BackendClient
         }
         if (!string.IsNullOrWhiteSpace(lotNo))
         {
-            content.Add(new StringContent(lotNo!), "lotNo");
+            content.Add(new StringContent(lotNo), "lotNo");
         }
         if (startNewSession)
         {

@@ -324,7 +324,7 @@ public sealed class InboxWorker : BackgroundService
             // PartHint, then the "미배정" literal.
             var product = operatorPartNo ?? (root.TryGetProperty("productName", out var p) && p.ValueKind == JsonValueKind.String
                 ? p.GetString()
-                : null) ?? payload.PartHint ?? "미배정"!;
+                : null) ?? payload.PartHint ?? "미배정";
             var lot = operatorLot ?? (root.TryGetProperty("lotNo", out var l) && l.ValueKind == JsonValueKind.String
                 ? l.GetString()
                 : null) ?? payload.LotHint;
@@ -373,7 +373,7 @@ public sealed class InboxWorker : BackgroundService
                 }
             }
 
-            var parts = new List<string> { product! };
+            var parts = new List<string> { product };
             if (!string.IsNullOrWhiteSpace(lot))
             {
                 parts.Add($"LOT {lot}");

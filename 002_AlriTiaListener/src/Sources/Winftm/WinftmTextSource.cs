@@ -46,7 +46,7 @@ public sealed class WinftmTextSource : IMeasurementSource
             measuredAt,
             layerCount = DefaultTemplate.LayerCount,
             readingCount = readings.Count,
-            productNo = readings.Count > 0 ? (int?)readings[0].ProductNo : null,
+            productNo = readings.Count > 0 ? readings[0].ProductNo : null,
             productName = readings.Count > 0 ? readings[0].ProductName : null,
             lotNo = readings.Count > 0 ? readings[0].LotNo : null,
             orderNo = readings.Count > 0 ? readings[0].OrderNo : null,
