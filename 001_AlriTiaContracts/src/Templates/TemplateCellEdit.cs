@@ -14,19 +14,19 @@ public sealed record TemplateCellEdit(string Address, string Value);
 public sealed record UpdateTemplateCellsResponse(Guid TemplateId, int Applied);
 
 /// <summary>
-/// POST body — binds a published template to a Part (part-side is the binding unit, CLAUDE.md
-/// §1.3). <paramref name="IsDefault"/> true makes it the Part's fallback form when no rule matches.
+/// POST body — binds a published template to a Part (part-side is the binding unit).
+/// <paramref name="IsDefault"/> true makes it the Part's fallback form when no rule matches.
 /// </summary>
 public sealed record BindPartTemplateRequest(Guid ReportTemplateId, bool IsDefault);
 
-/// <summary>The salt-spray "active" switch (Phase 3). Global singleton — at most one program is
+/// <summary>The salt-spray "active" switch. Global singleton — at most one program is
 /// actively running, so one shared tab may serve as its form. <paramref name="TemplateId"/> null = none.</summary>
 public sealed record SaltSprayActiveResponse(Guid? TemplateId, string? TemplateName);
 
 /// <summary>PUT body — switch the active salt-spray program. Null clears the active program.</summary>
 public sealed record SetSaltSprayActiveRequest(Guid? TemplateId);
 
-/// <summary>Summary of one Part↔template binding (the 2026-07-02 part-side binding model).</summary>
+/// <summary>Summary of one Part↔template binding (the part-side binding model).</summary>
 public sealed record PartTemplateBindingSummary(
     Guid BindingId,
     Guid PartId,
@@ -35,9 +35,8 @@ public sealed record PartTemplateBindingSummary(
     bool IsDefault);
 
 /// <summary>
-/// One ranked report-template recommendation for a test instance (CLAUDE.md §3.3 — the
-/// Part/instance-condition basis, 2026-07-02 replaces the §3.2 template-as-anchor matcher).
-/// Reason says WHY this template was recommended — auditability; the tech decides (§3.3).
+/// One ranked report-template recommendation for a test instance, on the Part/instance-condition
+/// basis. Reason says WHY this template was recommended — auditability; the tech decides.
 /// </summary>
 public sealed record TemplateRecommendation(
     Guid TemplateId,
