@@ -3,7 +3,7 @@ using AlriTia.Contracts.Reports;
 namespace AlriTia.Listener.OperatorState;
 
 /// <summary>
-/// 현재 선택된 품번 + LOT 정보. 트레이 메뉴가 갱신하고, 업로드 파이프라인이 읽는다.
+/// 현재 선택된 품번 + LOT 정보. 메인 창의 부품 선택이 갱신하고, 업로드 파이프라인이 읽는다.
 /// <para>
 /// 파트가 변경되면 <see cref="ConsumeStartNewSession"/>가 <c>true</c>를 반환해
 /// 다음 업로드가 새 세션을 만들도록 신호한다. 한 번 소비하면 다시 false.
@@ -50,7 +50,7 @@ public sealed class OperatorContext : IOperatorContext
         Changed?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>운영자가 "새 시트" 버튼을 눌렀을 때 — 다음 업로드가 세션을 새로 만든다.</summary>
+    /// <summary>운영자가 "세션 끊기" 버튼을 눌렀을 때 — 다음 업로드가 세션을 새로 만든다.</summary>
     public void ForceNewSession()
     {
         lock (_gate) _startNewSession = true;

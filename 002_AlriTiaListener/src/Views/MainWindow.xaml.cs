@@ -91,7 +91,7 @@ public partial class MainWindow : Window
     {
         if (PartCombo.SelectedItem is PartChoice choice)
         {
-            // 콤보에서 부품을 고르는 건 수동 세션 시작 — 스캐너 조작이 아니므로 Source는 비운다.
+            // 콤보에서 부품을 고르는 건 수동 세션 시작 — 스캐너 조작이 아니므로 LOT는 비운다.
             _operatorContext.Set(choice.Part, null);
         }
     }
@@ -134,8 +134,7 @@ public partial class MainWindow : Window
     private void OnPartComboMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
         // 항목 행과 입력 TextBox 는 건드리지 않고, 그 밖(=토글 버튼 등)을 누를 때만 필터 해제.
-        var dep = e.OriginalSource as System.Windows.DependencyObject;
-        if (dep is not null && FindAncestor<ComboBoxItem>(dep) is not null) return;
+        if (FindAncestor<ComboBoxItem>(e.OriginalSource as DependencyObject) is not null) return;
         if (e.OriginalSource is TextBox) return;
 
         var view = System.Windows.Data.CollectionViewSource.GetDefaultView(PartCombo.ItemsSource);
